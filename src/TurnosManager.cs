@@ -171,6 +171,14 @@ public class TurnosManager : MonoBehaviour
     /// </summary>
     void Update()
     {
+        // The device's back key opens the exit window that NaoButton closes.
+        if (Input.GetKeyDown(KeyCode.Escape) && !exitWindow.activeSelf && !endGameWindow.activeSelf)
+        {
+            exitWindow.SetActive(true);
+            console.gameObject.SetActive(false);
+            GameObject.Find("BlackFade").GetComponent<Animation>().Play("EscurecerTela");
+        }
+
         if (Input.touchCount > 0)
         {
             touchRay = mainCamCam.ScreenPointToRay(Input.GetTouch(0).position);
@@ -2830,6 +2838,7 @@ public class TurnosManager : MonoBehaviour
         }
 
         StartCoroutine(ChecaRetornoDados(dadosPodemCair1e6));
+        camScript.FocarNosDados(dadosPodemCair1e6);
     }
 
     /// <summary>
@@ -2844,6 +2853,12 @@ public class TurnosManager : MonoBehaviour
         yield return new WaitForSeconds(0.3f);
         
         while (!dm.ChecaValoresDefinidos())
+        {
+            yield return null;
+        }
+
+        // The glide to the dice started in JogaDados ends before the camera is sent elsewhere.
+        while (camScript.focando)
         {
             yield return null;
         }
