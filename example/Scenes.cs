@@ -73,7 +73,8 @@ public static class Scenes
         for (int i = 0; i < 152; i++)
         {
             GameObject cell = Obj("Casa" + i, grid.transform, CellPosition(i));
-            GameObject destaque = Obj("Destaque", cell.transform, new Vector3(0, 0.05f, 0));
+            // Above the stones: a lit cell where a stone stands is tapped as the cell.
+            GameObject destaque = Obj("Destaque", cell.transform, new Vector3(0, 0.6f, 0));
             Tappable(destaque, new Vector3(1.2f, 0.1f, 1.2f));
             Highlight(destaque, destaqueMat);
             destaque.SetActive(false);

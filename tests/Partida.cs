@@ -61,6 +61,10 @@ static class Partida
         }
     }
 
+    /// <summary>
+    /// Loads the gameplay scene and runs its first frame, where the scripts Start (and a saved
+    /// match is restored).
+    /// </summary>
     public static TurnosManager Iniciar(int seed)
     {
         Engine.Reset();
@@ -69,6 +73,7 @@ static class Partida
         SoundManager.soundOn = true;
         UnityEngine.Random.InitState(seed);
         Engine.LoadScene("gameplay");
+        Engine.Frame();
         return Tm;
     }
 
