@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -149,7 +150,8 @@ public static class Commands
         {
             Engine.Print("console: " + OneLine(tm.console.text));
         }
-        Engine.Print("help: " + OneLine(tm.helpText.text));
+        bool helpOpen = (bool)typeof(TurnosManager).GetField("helpAberto", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tm);
+        Engine.Print((helpOpen ? "help open: " : "help: ") + OneLine(tm.helpText.text));
         if (tm.endGameWindow.activeInHierarchy)
         {
             Engine.Print("end window: " + OneLine(tm.endGameWindowText.text));
