@@ -89,12 +89,12 @@ public static class Commands
     }
 
     /// <summary>
-    /// Two fingers 400 px apart around the centre, their distance changed by d.
+    /// Two fingers at least 400 px apart around the centre, their distance changed by d.
     /// </summary>
     static void Pinch(float d)
     {
         Vector2 c = ScreenCentre();
-        Vector2 half = new Vector2(200, 0);
+        Vector2 half = new Vector2(200 + Mathf.Abs(d) / 2, 0);
         Vector2 move = new Vector2(d / 2, 0);
         Touches(Finger(0, TouchPhase.Began, c - half, Vector2.zero), Finger(1, TouchPhase.Began, c + half, Vector2.zero));
         Touches(Finger(0, TouchPhase.Moved, c - half - move, -move), Finger(1, TouchPhase.Moved, c + half + move, move));
