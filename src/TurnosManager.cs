@@ -1721,7 +1721,7 @@ public class TurnosManager : MonoBehaviour
     }
 
     /// <summary>
-    /// One bubble pass, in place, comparing casasQueFaltarao. Returns the same list.
+    /// Orders the list in place by casasQueFaltarao, smallest first. Returns the same list.
     /// </summary>
     private List<MovimentoMatar> OrdenaListaEmRelacaoACasasQueFaltarao(List<MovimentoMatar> listaOrdenar)
     {
@@ -1732,6 +1732,8 @@ public class TurnosManager : MonoBehaviour
                 MovimentoMatar mMT = listaOrdenar[i];
                 listaOrdenar[i] = listaOrdenar[i + 1];
                 listaOrdenar[i + 1] = mMT;
+                // Starts over after a swap, so that the first entry ends up the smallest.
+                i = -1;
             }
         }
 
@@ -2900,9 +2902,9 @@ public class TurnosManager : MonoBehaviour
 
 
     /// <summary>
-    /// Nothing is saved until a stone has left a paiol. Inactive stones and groups are skipped, so
-    /// on load their keys fall back to defaults. The "e" flag is written last and marks that a save
-    /// exists.
+    /// Nothing is saved until a stone has left a paiol. Inactive stones are skipped, since loading
+    /// gives a stone in a group the group's cell; an inactive group is saved as -2, no group. The
+    /// "e" flag is written last and marks that a save exists.
     /// </summary>
     private void SaveCurrentGame()
     {
@@ -2936,16 +2938,19 @@ public class TurnosManager : MonoBehaviour
             {
                 if (!player[i].pedrasJuntas[j].gameObject.activeSelf)
                 {
+                    // -2 is the load's "no group here", so a group that died or merged stays gone.
+                    EncryptedPlayerPrefs.SetInt(i + "pjc" + j, -2);
                     continue;
                 }
                 EncryptedPlayerPrefs.SetInt(i + "pjc" + j, player[i].pedrasJuntas[j].casaRelativaObjetivo);
                 EncryptedPlayerPrefs.SetInt(i + "pjb" + j, player[i].pedrasJuntas[j].jaMoveuNesteTurno ? 1 : 0);
 
-                for (int k = 0; k < player[i].pedrasJuntas[j].pedrasJuntas.Count; k++)
+                for (int k = 0; k < 4; k++)
                 {
                     // Group members are saved by GameObject name. Loading finds them with
-                    // GameObject.Find, so stone names must stay unique.
-                    EncryptedPlayerPrefs.SetString(i + "pjc" + j + "_" + k, player[i].pedrasJuntas[j].pedrasJuntas[k].name);
+                    // GameObject.Find, so stone names must stay unique. Slots past the last member
+                    // hold "null", which loading skips, so an earlier, larger group leaves nothing.
+                    EncryptedPlayerPrefs.SetString(i + "pjc" + j + "_" + k, k < player[i].pedrasJuntas[j].pedrasJuntas.Count ? player[i].pedrasJuntas[j].pedrasJuntas[k].name : "null");
                 }
             }
         }
