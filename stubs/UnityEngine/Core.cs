@@ -126,19 +126,6 @@ namespace UnityEngine
             return null;
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            T found = GetComponent<T>();
-            if (found != null) return found;
-            foreach (Transform child in transform.children)
-            {
-                if (!child.go.activeInHierarchy) continue;
-                found = child.go.GetComponentInChildren<T>();
-                if (found != null) return found;
-            }
-            return default;
-        }
-
         public void SendMessage(string methodName) => Messages.Send(this, methodName, null, false, true);
         public void SendMessage(string methodName, object value) => Messages.Send(this, methodName, value, true, true);
 
@@ -162,7 +149,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => go.GetComponent<T>();
         public Component GetComponent(Type type) => go.GetComponent(type);
-        public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
         public void SendMessage(string methodName) => go.SendMessage(methodName);
         public void SendMessage(string methodName, object value) => go.SendMessage(methodName, value);
 
@@ -202,8 +188,6 @@ namespace UnityEngine
             Engine.StartCoroutine(co);
             return co;
         }
-
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
 
         internal override void OnDeactivate() => Engine.StopCoroutines(this);
 
@@ -268,7 +252,6 @@ namespace UnityEngine
             set { SetWorldRotation(value); Moved(); }
         }
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
@@ -292,8 +275,6 @@ namespace UnityEngine
         }
 
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
-
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
 
         public Transform parent { get => parentT; set => SetParent(value, true); }
 

@@ -287,13 +287,6 @@ namespace UnityEngine
         public Texture() { }
     }
 
-    public class Texture2D : Texture
-    {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public int width { get; }
-        public int height { get; }
-    }
-
     public sealed class Sprite : Object
     {
         public Sprite() { }
@@ -420,9 +413,7 @@ namespace UnityEngine
             Values.TryGetValue(key, out string v) && v.StartsWith("s") ? v.Substring(1) : defaultValue;
 
         public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { if (Values.Remove(key)) Write(); }
         public static void DeleteAll() { Values.Clear(); Write(); }
-        public static void Save() => Write();
     }
 
     public static class Social
@@ -430,7 +421,6 @@ namespace UnityEngine
         sealed class NoSignIn : SocialPlatforms.ILocalUser
         {
             public bool authenticated => false;
-            public string userName => "";
         }
 
         public static SocialPlatforms.ILocalUser localUser { get; } = new NoSignIn();
@@ -444,7 +434,6 @@ namespace UnityEngine.SocialPlatforms
     public interface ILocalUser
     {
         bool authenticated { get; }
-        string userName { get; }
     }
 }
 
