@@ -159,7 +159,8 @@ public static class Scenes
             tm.spriteRendererPaiois[p] = Obj("Paiol" + p, null, OnBoard(Paiols[p], 0.1f)).AddComponent<SpriteRenderer>();
             GameObject paiolDestaque = Obj("PaiolDestaque" + p, null, OnBoard(Paiols[p], 0.15f));
             Highlight(paiolDestaque, paiolDestaqueMat);
-            paiolDestaque.SetActive(false);
+            // Player 0 starts a new match, so the scene starts with its paiol lit.
+            paiolDestaque.SetActive(p == 0);
             tm.paiolDestaques[p] = paiolDestaque;
         }
 

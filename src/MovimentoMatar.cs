@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Um movimento que o CPU avalia: a pedra, quantas casas anda, quantas pedras morrem com ele e
-/// quantas casas faltarão ao time depois dele.
+/// A move the CPU weighs: the stone, how many cells it moves, how many stones die with it and how
+/// many cells the team will have left after it.
 /// </summary>
 public class MovimentoMatar {
     public GameObject pedra;

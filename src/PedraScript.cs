@@ -2,9 +2,9 @@ using UnityEngine;
 using System.Collections;
 
 /// <summary>
-/// Uma pedra de um jogador. casaRelativa -1 é o paiol; as outras são índices do caminho do
-/// jogador em TurnosManager.caminhoPlayers. Toda troca de casa passa por inTransition, pois o
-/// PlayerScript junta as pedras no frame em que a última transição termina.
+/// One stone of a player. casaRelativa -1 is the paiol; the others are indices of the player's
+/// path in TurnosManager.caminhoPlayers. Every change of cell passes through inTransition, since
+/// PlayerScript merges the stones on the frame where the last transition ends.
 /// </summary>
 public class PedraScript : MonoBehaviour {
 
@@ -20,7 +20,7 @@ public class PedraScript : MonoBehaviour {
     float velocidade = 15f;
 
     void Awake() {
-        // O lugar no paiol é onde a cena pôs a pedra.
+        // Its place in the paiol is where the scene put the stone.
         posicaoPaiol = transform.position;
         if (thisCollider == null) {
             thisCollider = GetComponent<Collider>();
@@ -58,7 +58,7 @@ public class PedraScript : MonoBehaviour {
     }//MoveWithKilling
 
     /// <summary>
-    /// Anda casa por casa até casaRelativaObjetivo, mantendo a própria altura.
+    /// Moves cell by cell up to casaRelativaObjetivo, keeping its own height.
     /// </summary>
     IEnumerator Deslizar(GameObject matar) {
         inTransition = true;
@@ -90,7 +90,7 @@ public class PedraScript : MonoBehaviour {
             matar.SendMessage("Morrer", true);
         }
 
-        // Só se chega à casa relativa 0 saindo do paiol.
+        // Relative cell 0 is only reached by leaving the paiol.
         if (casaRelativa == 0) {
             GameObject.Find("GameManager").SendMessage("VerificaSeAlgumaPedraMorreAposSaidaPaiol");
         }

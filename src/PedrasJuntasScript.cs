@@ -2,14 +2,14 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Pedras juntas de um jogador: anda e morre como uma pedra só. As pedras da lista ficam
-/// escondidas e acompanham a casa do grupo.
+/// A player's merged stones: moves and dies as a single stone. The stones in the list stay hidden
+/// and follow the group's cell.
 /// </summary>
 public class PedrasJuntasScript : PedraScript {
 
     public List<GameObject> pedrasJuntas = new List<GameObject>();
     /// <summary>
-    /// Sprites para 2, 3 e 4 pedras.
+    /// Sprites for 2, 3 and 4 stones.
     /// </summary>
     public Sprite[] spritePedrasJuntas = new Sprite[3];
 

@@ -1,6 +1,6 @@
 /// <summary>
-/// O que o menu entrega à cena de jogo: a mesa escolhida e as cores dos quatro jogadores, na ordem
-/// 0 (você), 1, 2 (aliado) e 3.
+/// What the menu hands to the gameplay scene: the chosen table and the four players' colours, in
+/// the order 0 (you), 1, 2 (ally) and 3.
 /// </summary>
 public class PersistenceScript {
     public static int mesaNum = 0;

@@ -175,7 +175,11 @@ public class TurnosManager : MonoBehaviour
         if (Input.GetKeyDown(KeyCode.Escape) && !exitWindow.activeSelf && !endGameWindow.activeSelf)
         {
             exitWindow.SetActive(true);
-            console.gameObject.SetActive(false);
+            // Hidden only while a message fades in: the case where NaoButton shows it again.
+            if (boolCanvasOpened)
+            {
+                console.gameObject.SetActive(false);
+            }
             GameObject.Find("BlackFade").GetComponent<Animation>().Play("EscurecerTela");
         }
 
@@ -1281,12 +1285,13 @@ public class TurnosManager : MonoBehaviour
 
                                 // listaMovimentosQueMatarAoJogar is empty on this path because its
                                 // Count > 0 branch was not taken. So this list ends up holding the
-                                // own-loss moves.
+                                // own-loss and ally-loss moves.
                                 List<MovimentoMatar> movimentosQueMataraoParecemIguais = listaMovimentosQueMatarAoJogar;
                                 for (int i = 0; i < movimentosQueMataroPropriaPedra.Count; i++)
                                 {
                                     movimentosQueMataraoParecemIguais.Add(movimentosQueMataroPropriaPedra[i]);
                                 }
+                                movimentosQueMataraoParecemIguais.AddRange(movimentosQueMatarPedraAliada);
 
                                 movimentosQueMataraoParecemIguais = OrdenaListaEmRelacaoACasasQueFaltarao(movimentosQueMataraoParecemIguais);
 

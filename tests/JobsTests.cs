@@ -67,7 +67,7 @@ public class JobsTests
         Partida.SemExcecoes();
     }
 
-    /// <summary>13. Back opens the exit window (while the prompt fades in, so Não brings the console back).</summary>
+    /// <summary>13. Back opens the exit window; Não gives back the prompt, whether it was fading in or shown.</summary>
     [Fact]
     public void JanelaDeSaidaAbreComVoltarFechaComNaoESaiComSim()
     {
@@ -82,6 +82,9 @@ public class JobsTests
         Assert.False(tm.exitWindow.activeSelf);
         Assert.True(tm.console.gameObject.activeSelf);
         Assert.True(Anim("BlackFade").IsPlaying("ClarearTela"));
+
+        Partida.Cmd("wait 3", "back", "tap NaoButton");
+        Assert.True(tm.console.gameObject.activeSelf);
 
         Partida.Cmd("back", "tap SimButton");
         Assert.Contains("[scene] load menu", Partida.Saida);

@@ -36,6 +36,7 @@ public class PartidaTests
 
         Assert.True(tm.console.gameObject.activeSelf);
         Assert.Equal(Textos.toqueRolarDados, tm.console.text);
+        Assert.Equal(new[] { true, false, false, false }, tm.paiolDestaques.Select(d => d.activeSelf));
         Transform grid = GameObject.Find("Grid").transform;
         Assert.All(TurnosManager.caminhoPlayers, c => Assert.Equal(125, c.Count));
         Assert.Same(grid.GetChild(18), TurnosManager.caminhoPlayers[1][0]);

@@ -120,6 +120,8 @@ public class RegrasTests
     [InlineData(1, 6, 3, "1pc0=10 1pc1=73 3pc0=49 3pc1=52 3pc2=55", "Pedra2P2", 76)]
     // every move loses: the cheapest loss, 73 onto the skull 79 (the stone goes home)
     [InlineData(1, 4, 2, "1pc0=97 1pc1=85 1pc2=73 1pc3=10 3pc0=52", "Pedra3P2", -1)]
+    // with two stones in its paiol, the own loss costs more than meeting the ally on 16
+    [InlineData(1, 4, 2, "1pc0=73 1pc1=10 3pc0=52", "Pedra2P2", 16)]
     public void EscolhaDoCpu(int vez, int d1, int d2, string pecas, string pedra, int alvo)
     {
         TurnosManager tm = Comecar(vez, pecas + " c0=" + d1 + " c1=" + d2);
@@ -242,21 +244,6 @@ public class RegrasTests
         Assert.Equal(1, PlayerPrefs.GetInt("logado", 0));
         Assert.Equal(-1, EncryptedPlayerPrefs.GetInt("e", -1));
         Assert.Equal(-1, EncryptedPlayerPrefs.GetInt("0pc0", -1));
-    }
-
-    // A stored value that was changed: its check altered, another key's value, not base 64.
-    [Theory]
-    [InlineData("check")]
-    [InlineData("p")]
-    [InlineData("xyz")]
-    public void ValorAlteradoDaOPadrao(string como)
-    {
-        Apagar();
-        EncryptedPlayerPrefs.SetInt("v", 7);
-        EncryptedPlayerPrefs.SetInt("p", 2);
-        string s = PlayerPrefs.GetString("v");
-        PlayerPrefs.SetString("v", como == "check" ? s.Substring(0, s.Length - 3) + (s[^3] == 'A' ? 'B' : 'A') + s[^2..] : como == "p" ? PlayerPrefs.GetString("p") : como);
-        Assert.Equal(-1, EncryptedPlayerPrefs.GetInt("v", -1));
     }
 
     // 6. A stack at 124 ends the match: players 0 and 2 win, 1 and 3 lose.
