@@ -46,9 +46,7 @@ public class PedraScript : MonoBehaviour {
     }//SairDoPaiol
 
     public void MoveAnimation(int casas) {
-        jaMoveuNesteTurno = true;
-        casaRelativaObjetivo = casaRelativa + casas;
-        StartCoroutine(Deslizar(null));
+        MoveWithKilling(casas, null);
     }//MoveAnimation
 
     public void MoveWithKilling(int casas, GameObject matar) {
