@@ -194,6 +194,7 @@ public class PartidaTests
         Assert.Equal("Você e seu aliado venceram!", tm.endGameWindowText.text);
         Assert.True(Partida.Disse("[sound] play SomFogosArtificio"));
         Assert.Equal(1, EncryptedPlayerPrefs.GetInt("v", 0));
+        Assert.True(Partida.Disse("[social] report score 1 to LEADERBOARD_ID"));
         Assert.Equal(-1, EncryptedPlayerPrefs.GetInt("e", -1));
         Partida.SemExcecoes();
     }

@@ -259,6 +259,8 @@ public class RegrasTests
 
         Assert.Equal(ganhou ? "Você e seu aliado venceram!" : "Os seus oponentes venceram!", tm.endGameWindowText.text);
         Assert.Equal(ganhou ? 3 : 2, EncryptedPlayerPrefs.GetInt("v", 0));
+        Assert.Equal(ganhou, Disse("[social] report score 3 to LEADERBOARD_ID"));
+        Assert.Equal(ganhou, Disse("[social]"));
         Assert.Equal(-1, EncryptedPlayerPrefs.GetInt("e", -1));
         Engine.Run(7);
         Assert.True(tm.endGameWindow.activeSelf);

@@ -418,14 +418,19 @@ namespace UnityEngine
 
     public static class Social
     {
-        sealed class NoSignIn : SocialPlatforms.ILocalUser
+        // The sign-in service's stand-in: the user is signed in, as the menu would leave it.
+        sealed class SignedIn : SocialPlatforms.ILocalUser
         {
-            public bool authenticated => false;
+            public bool authenticated => true;
         }
 
-        public static SocialPlatforms.ILocalUser localUser { get; } = new NoSignIn();
+        public static SocialPlatforms.ILocalUser localUser { get; } = new SignedIn();
 
-        public static void ReportScore(long score, string board, Action<bool> callback) => callback?.Invoke(false);
+        public static void ReportScore(long score, string board, Action<bool> callback)
+        {
+            Engine.Print("[social] report score " + score + " to " + board);
+            callback?.Invoke(true);
+        }
     }
 }
 
