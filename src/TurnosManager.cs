@@ -318,6 +318,13 @@ public class TurnosManager : MonoBehaviour
 
                             if (Input.GetTouch(0).phase == TouchPhase.Ended)
                             {
+                                // Leaves as VoltarButton does: the match is saved while it runs
+                                // (VoltarButton is hidden once it ends) and the speed goes back to 1.
+                                if (voltarButton.activeSelf)
+                                {
+                                    SaveCurrentGame();
+                                }
+                                Time.timeScale = 1;
                                 SceneManager.LoadScene("menu");
                             }
                             break;
@@ -1759,14 +1766,14 @@ public class TurnosManager : MonoBehaviour
 
     /// <summary>
     /// A roll may be split between two stones only when all of these hold: a die shows 6 or both
-    /// dice show 1; at least two stones or groups are free to move; one can take the larger die;
-    /// and a different one can take the smaller, all staying below 124. Example: dice 6 and 3,
-    /// stones at 120 and 50. 120 + 6 = 126 fails, so 50 takes the 6. Then 120 + 3 = 123 passes, so
-    /// the roll can be split.
+    /// dice show 1; neither die is spent (0); at least two stones or groups are free to move; one
+    /// can take the larger die; and a different one can take the smaller, all staying below 124.
+    /// Example: dice 6 and 3, stones at 120 and 50. 120 + 6 = 126 fails, so 50 takes the 6. Then
+    /// 120 + 3 = 123 passes, so the roll can be split.
     /// </summary>
     private bool PodeDividirJogada()
     {
-        if(casasAAndar[0] == 6 || casasAAndar[1] == 6 || (casasAAndar[0] == 1 && casasAAndar[1] == 1))
+        if((casasAAndar[0] == 6 || casasAAndar[1] == 6 || (casasAAndar[0] == 1 && casasAAndar[1] == 1)) && casasAAndar[0] != 0 && casasAAndar[1] != 0)
         {
             List<GameObject> pDisponiveis = new List<GameObject>();
             for (int i = 0; i < 4; i++)
@@ -2164,14 +2171,14 @@ public class TurnosManager : MonoBehaviour
     }
 
     /// <summary>
-    /// True if any other active stone or group of the current player stays below 124 after
-    /// casasRestantes.
+    /// True if any other active stone or group of the current player, out of the paiol and not yet
+    /// moved this turn, stays below 124 after casasRestantes.
     /// </summary>
     private bool VerificaSeOutraPedraPodeAndarCasasRestantes(GameObject p, int casasRestantes)
     {
         for (int i = 0; i < 4; i++)
         {
-            if (player[playerTurn].pedras[i].gameObject.activeSelf && player[playerTurn].pedras[i].gameObject != p && player[playerTurn].pedras[i].GetCasaRelativa() + casasRestantes < 124)
+            if (player[playerTurn].pedras[i].gameObject.activeSelf && player[playerTurn].pedras[i].gameObject != p && player[playerTurn].pedras[i].GetCasaRelativa() != -1 && !player[playerTurn].pedras[i].jaMoveuNesteTurno && player[playerTurn].pedras[i].GetCasaRelativa() + casasRestantes < 124)
             {
                 return true;
             }
@@ -2179,7 +2186,7 @@ public class TurnosManager : MonoBehaviour
 
         for (int i = 0; i < 2; i++)
         {
-            if (player[playerTurn].pedrasJuntas[i].gameObject.activeSelf && player[playerTurn].pedrasJuntas[i].gameObject != p && player[playerTurn].pedrasJuntas[i].GetCasaRelativa() + casasRestantes < 124)
+            if (player[playerTurn].pedrasJuntas[i].gameObject.activeSelf && player[playerTurn].pedrasJuntas[i].gameObject != p && !player[playerTurn].pedrasJuntas[i].jaMoveuNesteTurno && player[playerTurn].pedrasJuntas[i].GetCasaRelativa() + casasRestantes < 124)
             {
                 return true;
             }

@@ -72,7 +72,8 @@ public class RegrasTests
         Assert.Equal(depois || saem > 0, Campo<bool>(tm, "houvePrimeiraSaida"));
     }
 
-    // 2. A roll splits only with a 6 or 1 1, two free pieces, one for each die, all below 124.
+    // 2. A roll splits only with a 6 or 1 1, two free pieces, one for each die, all below 124,
+    // and not once one die is spent (0): after the first half only the other die is left.
     [Theory]
     [InlineData(6, 3, true, "0pc0=10 0pc1=20")]
     [InlineData(1, 1, true, "0pc0=10 0pjc0=20:2,3")]
@@ -82,6 +83,7 @@ public class RegrasTests
     [InlineData(6, 3, true, "0pc0=120 0pc1=50")]
     [InlineData(6, 3, false, "0pc0=119 0pc1=121")]
     [InlineData(6, 2, false, "0pc0=50 0pc1=122")]
+    [InlineData(6, 0, false, "0pc0=10 0pc1=20 0pc2=120")]
     public void PodeDividir(int d1, int d2, bool pode, string pecas)
     {
         TurnosManager tm = Comecar(0, pecas + " c0=" + d1 + " c1=" + d2);
