@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 1 to 9, played through the host's commands on the gameplay scene.
+/// Whole matches, played through the host's commands on the gameplay scene.
 /// </summary>
 public class PartidaTests
 {

@@ -6,7 +6,7 @@ using Xunit;
 using static Partida;
 
 /// <summary>
-/// The rules the jobs rest on, called on a started scene. Pieces are placed through a saved match:
+/// The turn rules, called on a started scene. Pieces are placed through a saved match:
 /// "1pc0=10" puts player 1's first stone on its relative cell 10, "0pjc0=54:2,3,4" puts a stack of
 /// player 0's stones 2, 3 and 4 in stack slot 0 on cell 54; other keys ("c0", "0pb1", "v") go as
 /// they are. The saved turn part is 10, which keeps the turn loop still. With no pieces (null)
@@ -42,7 +42,7 @@ public class RegrasTests
 
     static int[] Dados(TurnosManager tm) => Campo<int[]>(tm, "casasAAndar");
 
-    // 1. What a roll releases: dice, after the match's first exit?, stones already out of the
+    // What a roll releases: dice, after the match's first exit?, stones already out of the
     // paiol, stones that leave, dice left to move, plays again.
     [Theory]
     [InlineData(6, 6, false, 0, 3, 0, 0, true)]
@@ -72,7 +72,7 @@ public class RegrasTests
         Assert.Equal(depois || saem > 0, Campo<bool>(tm, "houvePrimeiraSaida"));
     }
 
-    // 2. A roll splits only with a 6 or 1 1, two free pieces, one for each die, all below 124,
+    // A roll splits only with a 6 or 1 1, two free pieces, one for each die, all below 124,
     // and not once one die is spent (0): after the first half only the other die is left.
     [Theory]
     [InlineData(6, 3, true, "0pc0=10 0pc1=20")]
@@ -105,7 +105,7 @@ public class RegrasTests
         Assert.Equal(acesas, string.Join(" ", lit));
     }
 
-    // 3. The CPU's choice: which piece moves and where to (its target cell).
+    // The CPU's choice: which piece moves and where to (its target cell).
     [Theory]
     // a lone stone takes both dice
     [InlineData(1, 4, 2, "1pc0=10", "Pedra1P2", 16)]
@@ -132,7 +132,7 @@ public class RegrasTests
         Assert.Equal(alvo, Objeto(pedra).GetComponent<PedraScript>().casaRelativaObjetivo);
     }
 
-    // 4. Merges when the mover arrives on cell 10: two stones, a stone into a stack, a stack
+    // Merges when the mover arrives on cell 10: two stones, a stone into a stack, a stack
     // into a stack.
     [Theory]
     [InlineData("0pc0=8 0pc1=10", "Pedra1P1", "Pedra1P1 Pedra2P1")]
@@ -176,7 +176,7 @@ public class RegrasTests
         Assert.Empty(g.pedrasJuntas);
     }
 
-    // 5. A match with stacks in both slots, saved and started again.
+    // A match with stacks in both slots, saved and started again.
     // A stack that merged into another, or died, is not restored; a smaller stack in its slot
     // restores only its own stones.
     [Fact]
@@ -248,7 +248,7 @@ public class RegrasTests
         Assert.Equal(-1, EncryptedPlayerPrefs.GetInt("0pc0", -1));
     }
 
-    // 6. A stack at 124 ends the match: players 0 and 2 win, 1 and 3 lose.
+    // A stack at 124 ends the match: players 0 and 2 win, 1 and 3 lose.
     [Theory]
     [InlineData(0, true)]
     [InlineData(2, true)]

@@ -5,15 +5,16 @@ using UnityEngine.Advertisements;
 using Xunit;
 
 /// <summary>
-/// Jobs 10 to 18 of DESIGN "The jobs", each driven through the host's commands.
+/// The buttons, windows, camera, sounds, rewarded ad and small scripts, each driven through the
+/// host's commands.
 /// </summary>
-public class JobsTests
+public class InterfaceTests
 {
     static Animation Anim(string nome) => Partida.Objeto(nome).GetComponent<Animation>();
 
     static bool Vivo(GameObject g) => Engine.Objects.Contains(g);
 
-    /// <summary>10. 1x → 2x → 3x → 1x: Time.timeScale and the button texture.</summary>
+    /// <summary>1x → 2x → 3x → 1x: Time.timeScale and the button texture.</summary>
     [Fact]
     public void BotaoVelocidadeAlternaUmDoisTresVezes()
     {
@@ -28,7 +29,7 @@ public class JobsTests
         Partida.SemExcecoes();
     }
 
-    /// <summary>11. Muted, a throw is silent; a second tap unmutes.</summary>
+    /// <summary>Muted, a throw is silent; a second tap unmutes.</summary>
     [Fact]
     public void BotaoSomSilenciaOsDadosEReligaOSom()
     {
@@ -48,7 +49,7 @@ public class JobsTests
         Partida.SemExcecoes();
     }
 
-    /// <summary>12. Help shows, holds the throw for 5 s, then hides.</summary>
+    /// <summary>Help shows, holds the throw for 5 s, then hides.</summary>
     [Fact]
     public void BotaoHelpMostraBloqueiaEEscondeEmCincoSegundos()
     {
@@ -67,7 +68,7 @@ public class JobsTests
         Partida.SemExcecoes();
     }
 
-    /// <summary>13. Back opens the exit window; Não gives back the prompt, whether it was fading in or shown.</summary>
+    /// <summary>Back opens the exit window; Não gives back the prompt, whether it was fading in or shown.</summary>
     [Fact]
     public void JanelaDeSaidaAbreComVoltarFechaComNaoESaiComSim()
     {
@@ -92,7 +93,7 @@ public class JobsTests
         Partida.SemExcecoes();
     }
 
-    /// <summary>14. After a real win, each end-window button loads its scene through BlackFade's clip event.</summary>
+    /// <summary>After a real win, each end-window button loads its scene through BlackFade's clip event.</summary>
     [Fact]
     public void JanelaDeFimNovoJogoRecarregaEMenuSai()
     {
@@ -118,7 +119,7 @@ public class JobsTests
         }
     }
 
-    /// <summary>15. Pinch (0.25 per pixel, 7..21) and pan (0.25 per pixel, x ±12, z ±15), done while the prompt fades in.</summary>
+    /// <summary>Pinch (0.25 per pixel, 7..21) and pan (0.25 per pixel, x ±12, z ±15), done while the prompt fades in.</summary>
     [Fact]
     public void CameraPinchEArrastarLimitados()
     {
@@ -141,7 +142,7 @@ public class JobsTests
         Partida.SemExcecoes();
     }
 
-    /// <summary>16. Dice impacts by speed; a stone leaving the paiol slides with sound; muted, a move is silent.</summary>
+    /// <summary>Dice impacts by speed; a stone leaving the paiol slides with sound; muted, a move is silent.</summary>
     [Fact]
     public void SonsDosDadosPelaVelocidadeEDeslizarSoComSom()
     {
@@ -168,7 +169,7 @@ public class JobsTests
         Partida.SemExcecoes();
     }
 
-    /// <summary>17. Finished after Reward_UI initialized the ad network; Failed before.</summary>
+    /// <summary>Finished after Reward_UI initialized the ad network; Failed before.</summary>
     [Fact]
     public void AnuncioPremiadoTrataFinishedEFailed()
     {
@@ -187,7 +188,7 @@ public class JobsTests
         Partida.SemExcecoes();
     }
 
-    /// <summary>18. FontSize, HelpText, DesactiveSelf, the dice labels, HighLightScript, AutodestroyInSeconds.</summary>
+    /// <summary>FontSize, HelpText, DesactiveSelf, the dice labels, HighLightScript, AutodestroyInSeconds.</summary>
     [Fact]
     public void PecasPequenas()
     {
