@@ -11,8 +11,7 @@ public class DadosManager : MonoBehaviour {
 
     void Start() {
         for (int i = 0; i < dados.Length; i++) {
-            GameObject g = dados[i];
-            g.SetActive(false);
+            dados[i].SetActive(false);
         }
     }
 
@@ -28,8 +27,7 @@ public class DadosManager : MonoBehaviour {
         valor2Definido = false;
         if (doisDados) {
             for (int i = 0; i < dados.Length; i++) {
-                GameObject g = dados[i];
-                g.SetActive(true);
+                dados[i].SetActive(true);
             }
         }
         else {

@@ -1082,8 +1082,7 @@ public class TurnosManager : MonoBehaviour
                     List<MovimentoMatar> movimentosQueMatamAliadoDividindo = new List<MovimentoMatar>();
                     List<MovimentoMatar> movimentosQueParecemAleatoriosDividindo = new List<MovimentoMatar>();
 
-                    int[] somaCasasRestantesJogadores = new int[2];
-                    somaCasasRestantesJogadores = SomaDasCasasRestantes();
+                    int[] somaCasasRestantesJogadores = SomaDasCasasRestantes();
 
                     for (int i = 0; i < pDisponiveis.Count; i++)
                     {
@@ -1269,25 +1268,16 @@ public class TurnosManager : MonoBehaviour
                         {
                             if (movimentosQueMatarPedraAliada.Count > 0)
                             {
-                                int[] somaCasasRestantesJogadores = new int[2];
-                                somaCasasRestantesJogadores = SomaDasCasasRestantes();
+                                int[] somaCasasRestantesJogadores = SomaDasCasasRestantes();
 
                                 for (int i = 0; i < movimentosQueMataroPropriaPedra.Count; i++)
                                 {
-                                    MovimentoMatar mm = new MovimentoMatar();
-                                    mm = movimentosQueMataroPropriaPedra[i];
-                                    mm.casasQueFaltarao = somaCasasRestantesJogadores[0] + (movimentosQueMataroPropriaPedra[i].qtdePedrasVaoMorrer * (GetCasaRelativa(movimentosQueMataroPropriaPedra[i].pedra) + 1));
-
-                                    movimentosQueMataroPropriaPedra[i] = mm;
+                                    movimentosQueMataroPropriaPedra[i].casasQueFaltarao = somaCasasRestantesJogadores[0] + (movimentosQueMataroPropriaPedra[i].qtdePedrasVaoMorrer * (GetCasaRelativa(movimentosQueMataroPropriaPedra[i].pedra) + 1));
                                 }
 
                                 for (int i = 0; i < movimentosQueMatarPedraAliada.Count; i++)
                                 {
-                                    MovimentoMatar mm = new MovimentoMatar();
-                                    mm = movimentosQueMatarPedraAliada[i];
-                                    mm.casasQueFaltarao = somaCasasRestantesJogadores[1] + (movimentosQueMatarPedraAliada[i].qtdePedrasVaoMorrer * (GetCasaRelativa(movimentosQueMatarPedraAliada[i].pedra) + 1 + movimentosQueMatarPedraAliada[i].qtdeCasasMover));
-
-                                    movimentosQueMatarPedraAliada[i] = mm;
+                                    movimentosQueMatarPedraAliada[i].casasQueFaltarao = somaCasasRestantesJogadores[1] + (movimentosQueMatarPedraAliada[i].qtdePedrasVaoMorrer * (GetCasaRelativa(movimentosQueMatarPedraAliada[i].pedra) + 1 + movimentosQueMatarPedraAliada[i].qtdeCasasMover));
                                 }
 
                                 // listaMovimentosQueMatarAoJogar is empty on this path because its
@@ -2877,9 +2867,7 @@ public class TurnosManager : MonoBehaviour
             yield return null;
         }
 
-        int[] valores = new int[2];
-
-        valores = dm.EntregaValores();
+        int[] valores = dm.EntregaValores();
 
         valoresCache[0] = valores[0];
         MostrarValorDado(1, valoresCache[0]);
@@ -3110,7 +3098,7 @@ public class TurnosManager : MonoBehaviour
 
             if (Social.localUser.authenticated)
             {
-                Social.ReportScore((long)EncryptedPlayerPrefs.GetInt("v", -1), "LEADERBOARD_ID", success => { });
+                Social.ReportScore(EncryptedPlayerPrefs.GetInt("v", -1), "LEADERBOARD_ID", success => { });
             }
         }
         else
@@ -3119,7 +3107,7 @@ public class TurnosManager : MonoBehaviour
 
             if (Social.localUser.authenticated)
             {
-                Social.ReportScore((long)EncryptedPlayerPrefs.GetInt("v", 1), "LEADERBOARD_ID", success => { });
+                Social.ReportScore(EncryptedPlayerPrefs.GetInt("v", 1), "LEADERBOARD_ID", success => { });
             }
         }
     }

@@ -219,7 +219,7 @@ public class InterfaceTests
         Partida.Cmd("wait 0.3");
         Assert.InRange(casa.material.GetTextureOffset("_MainTex").x - x, 0.2f, 0.4f);
 
-        GameObject fogos = (GameObject)Object.Instantiate(tm.fireworksPrefab);
+        GameObject fogos = Object.Instantiate(tm.fireworksPrefab);
         Partida.Cmd("wait 7.9");
         Assert.True(Vivo(fogos));
         Partida.Cmd("wait 0.2");
