@@ -1256,9 +1256,9 @@ public class TurnosManager : MonoBehaviour
                     //Agora ver o que resta
                     if (pDisponiveis.Count > 0)
                     {
-                        int aX = Random.Range(0, pDisponiveis.Count);
+                        int rN = Random.Range(0, pDisponiveis.Count);
 
-                        CPUMoverPedra(pDisponiveis[aX], casasAAndar[0] + casasAAndar[1]);
+                        CPUMoverPedra(pDisponiveis[rN], casasAAndar[0] + casasAAndar[1]);
 
                         Debug.Log("CPU " + playerTurn + ": " + " Mover pedra aleatoria das disponiveis");
                     }
@@ -1308,35 +1308,35 @@ public class TurnosManager : MonoBehaviour
                                     // The own-loss move losing the fewest stones wins. When the
                                     // first two entries tie and none loses fewer, the stone
                                     // furthest back on the path is taken instead.
-                                    MovimentoMatar toM = movimentosQueMataroPropriaPedra[0];
-                                    bool aEhoR = true;
-                                    if (toM.qtdePedrasVaoMorrer < movimentosQueMataroPropriaPedra[1].qtdePedrasVaoMorrer)
+                                    MovimentoMatar escolhido = movimentosQueMataroPropriaPedra[0];
+                                    bool empate = true;
+                                    if (escolhido.qtdePedrasVaoMorrer < movimentosQueMataroPropriaPedra[1].qtdePedrasVaoMorrer)
                                     {
-                                        aEhoR = false;
+                                        empate = false;
                                     }
 
                                     for (int i = 1; i < movimentosQueMataroPropriaPedra.Count; i++)
                                     {
-                                        if (movimentosQueMataroPropriaPedra[i].qtdePedrasVaoMorrer < toM.qtdePedrasVaoMorrer)
+                                        if (movimentosQueMataroPropriaPedra[i].qtdePedrasVaoMorrer < escolhido.qtdePedrasVaoMorrer)
                                         {
-                                            toM = movimentosQueMataroPropriaPedra[i];
-                                            aEhoR = false;
+                                            escolhido = movimentosQueMataroPropriaPedra[i];
+                                            empate = false;
                                         }
                                     }
 
-                                    if (aEhoR)
+                                    if (empate)
                                     {
                                         for (int i = 1; i < movimentosQueMataroPropriaPedra.Count; i++)
                                         {
-                                            if (GetCasaRelativa(movimentosQueMataroPropriaPedra[i].pedra) < GetCasaRelativa(toM.pedra))
+                                            if (GetCasaRelativa(movimentosQueMataroPropriaPedra[i].pedra) < GetCasaRelativa(escolhido.pedra))
                                             {
-                                                toM = movimentosQueMataroPropriaPedra[i];
-                                                aEhoR = false;
+                                                escolhido = movimentosQueMataroPropriaPedra[i];
+                                                empate = false;
                                             }
                                         }
                                     }
 
-                                    CPUMoverPedra(toM.pedra, toM.qtdeCasasMover);
+                                    CPUMoverPedra(escolhido.pedra, escolhido.qtdeCasasMover);
 
                                     Debug.Log("CPU " + playerTurn + ": " + " Mais de uma pedra propria poderia morrer, esta foi a melhor opção");
                                 }
@@ -1348,24 +1348,24 @@ public class TurnosManager : MonoBehaviour
                             {
                                 // The same choice among moves that land on the partner: fewest
                                 // stones lost, with the ordered list used on a tie.
-                                MovimentoMatar tAM = movimentosQueMatarPedraAliada[0];
-                                bool aE = true;
+                                MovimentoMatar escolhido = movimentosQueMatarPedraAliada[0];
+                                bool empate = true;
 
-                                if (tAM.qtdePedrasVaoMorrer != movimentosQueMatarPedraAliada[1].qtdePedrasVaoMorrer)
+                                if (escolhido.qtdePedrasVaoMorrer != movimentosQueMatarPedraAliada[1].qtdePedrasVaoMorrer)
                                 {
-                                    aE = false;
+                                    empate = false;
                                 }
 
                                 for (int j = 1; j < movimentosQueMatarPedraAliada.Count; j++)
                                 {
-                                    if (movimentosQueMatarPedraAliada[j].qtdePedrasVaoMorrer < tAM.qtdePedrasVaoMorrer)
+                                    if (movimentosQueMatarPedraAliada[j].qtdePedrasVaoMorrer < escolhido.qtdePedrasVaoMorrer)
                                     {
-                                        tAM = movimentosQueMatarPedraAliada[j];
-                                        aE = false;
+                                        escolhido = movimentosQueMatarPedraAliada[j];
+                                        empate = false;
                                     }
                                 }
 
-                                if (aE)
+                                if (empate)
                                 {
                                     movimentosQueMatarPedraAliada = OrdenaListaEmRelacaoQtdePedrasVaoMorrer(movimentosQueMatarPedraAliada);
 
@@ -1374,7 +1374,7 @@ public class TurnosManager : MonoBehaviour
                                 }
                                 else
                                 {
-                                    CPUMoverPedra(tAM.pedra, tAM.qtdeCasasMover);
+                                    CPUMoverPedra(escolhido.pedra, escolhido.qtdeCasasMover);
                                 }
 
                                 Debug.Log("CPU " + playerTurn + ": " + " Só movimentos que matariam aliados eram possiveis, esse foi o melhor");
@@ -1398,29 +1398,29 @@ public class TurnosManager : MonoBehaviour
     private int[] SomaDasCasasRestantes()
     {
         int[] somas = new int[2];
-        int x = 0;
+        int playerAliado = 0;
 
         if (playerTurn == 1)
         {
-            x = 3;
+            playerAliado = 3;
         }
         else
         {
             if (playerTurn == 2)
             {
-                x = 0;
+                playerAliado = 0;
             }
             else
             {
                 if (playerTurn == 3)
                 {
-                    x = 1;
+                    playerAliado = 1;
                 }
                 else
                 {
                     if (playerTurn == 0)
                     {
-                        x = 2;
+                        playerAliado = 2;
                     }
                 }
             }
@@ -1428,25 +1428,25 @@ public class TurnosManager : MonoBehaviour
 
         for (int i = 0; i < 2; i++)
         {
-            int o = playerTurn;
+            int p = playerTurn;
             if (i == 1)
             {
-                o = x;
+                p = playerAliado;
             }
 
             for (int j = 0; j < 4; j++)
             {
-                if (player[o].pedras[j].gameObject.activeSelf)
+                if (player[p].pedras[j].gameObject.activeSelf)
                 {
-                    somas[i] += 125 - GetCasaRelativa(player[o].pedras[j].gameObject);
+                    somas[i] += 125 - GetCasaRelativa(player[p].pedras[j].gameObject);
                 }
             }
 
             for (int j = 0; j < 2; j++)
             {
-                if (player[o].pedrasJuntas[j].gameObject.activeSelf)
+                if (player[p].pedrasJuntas[j].gameObject.activeSelf)
                 {
-                    somas[i] += (125 - GetCasaRelativa(player[o].pedrasJuntas[j].gameObject)) * player[o].pedrasJuntas[j].pedrasJuntas.Count;
+                    somas[i] += (125 - GetCasaRelativa(player[p].pedrasJuntas[j].gameObject)) * player[p].pedrasJuntas[j].pedrasJuntas.Count;
                 }
             }
         }
@@ -1510,11 +1510,11 @@ public class TurnosManager : MonoBehaviour
     private MovimentoMatar VerificaSePedraPodeMatarUmAliado(GameObject pedra, int cAAndar)
     {
         int casaRelativaPedraAtual = 0;
-        int childIndexCasai;
+        int childIndexCasa;
         int playerAliado = 0;
 
         casaRelativaPedraAtual = GetCasaRelativa(pedra);
-        childIndexCasai = caminhoPlayers[playerTurn][casaRelativaPedraAtual + cAAndar].GetSiblingIndex();
+        childIndexCasa = caminhoPlayers[playerTurn][casaRelativaPedraAtual + cAAndar].GetSiblingIndex();
 
         if (playerTurn == 1)
         {
@@ -1537,7 +1537,7 @@ public class TurnosManager : MonoBehaviour
 
         for (int i = 0; i < 4; i++)
         {
-            if (player[playerAliado].pedras[i].gameObject.activeSelf && player[playerAliado].pedras[i].GetCasaReal() == childIndexCasai)
+            if (player[playerAliado].pedras[i].gameObject.activeSelf && player[playerAliado].pedras[i].GetCasaReal() == childIndexCasa)
             {
                 return new MovimentoMatar() { pedra = pedra, qtdeCasasMover = cAAndar, qtdePedrasVaoMorrer = 1};
             }
@@ -1545,7 +1545,7 @@ public class TurnosManager : MonoBehaviour
 
         for (int i = 0; i < 2; i++)
         {
-            if (player[playerAliado].pedrasJuntas[i].gameObject.activeSelf && player[playerAliado].pedrasJuntas[i].GetCasaReal() == childIndexCasai)
+            if (player[playerAliado].pedrasJuntas[i].gameObject.activeSelf && player[playerAliado].pedrasJuntas[i].GetCasaReal() == childIndexCasa)
             {
                 return new MovimentoMatar() { pedra = pedra, qtdeCasasMover = cAAndar, qtdePedrasVaoMorrer = player[playerAliado].pedrasJuntas[i].pedrasJuntas.Count };
             }
@@ -1828,14 +1828,14 @@ public class TurnosManager : MonoBehaviour
     /// Returns the first stone or group of any other player, partner included, on the landing cell,
     /// or null. A landing at 124 or beyond captures nothing.
     /// </summary>
-    private GameObject RetornaQuaisPedrasVaoMorrerAoMoverPedra(GameObject pedra, int casasAAndar)
+    private GameObject RetornaQuaisPedrasVaoMorrerAoMoverPedra(GameObject pedra, int qtdCasas)
     {
         GameObject pedraMorrendo = null;
         int casaFutura = -2;
 
-        if(GetCasaRelativa(pedra) + casasAAndar < 124)
+        if(GetCasaRelativa(pedra) + qtdCasas < 124)
         {
-            casaFutura = caminhoPlayers[playerTurn][GetCasaRelativa(pedra) + casasAAndar].GetSiblingIndex();
+            casaFutura = caminhoPlayers[playerTurn][GetCasaRelativa(pedra) + qtdCasas].GetSiblingIndex();
         }
         else
         {
@@ -2078,7 +2078,7 @@ public class TurnosManager : MonoBehaviour
     private void MostrarCasasEmQueAPedraSelecionadaPodeSeMover()
     {
         int cRAtual = 0;
-        int qtdCasasMoveisParaEssaPedra = 0;
+        int qtdPedrasMoveis = 0;
         int somaCasasAndadas = 0;
 
         for (int i = 0; i < casasDestaques.Count; i++)
@@ -2115,7 +2115,7 @@ public class TurnosManager : MonoBehaviour
         {
             if (player[0].pedras[i].gameObject.activeSelf && player[0].pedras[i].GetCasaRelativa() != -1 && !player[0].pedras[i].jaMoveuNesteTurno && player[0].pedras[i].GetCasaRelativa() + somaCasasAndadas < 124)
             {
-                qtdCasasMoveisParaEssaPedra++;
+                qtdPedrasMoveis++;
             }
         }
 
@@ -2123,11 +2123,11 @@ public class TurnosManager : MonoBehaviour
         {
             if (player[0].pedrasJuntas[i].gameObject.activeSelf && !player[0].pedrasJuntas[i].jaMoveuNesteTurno && player[0].pedrasJuntas[i].GetCasaRelativa() + somaCasasAndadas < 124)
             {
-                qtdCasasMoveisParaEssaPedra++;
+                qtdPedrasMoveis++;
             }
         }
 
-        if (qtdCasasMoveisParaEssaPedra > 1 && casasAAndar[0] != 0 && casasAAndar[1] != 0 && PodeDividirJogada())
+        if (qtdPedrasMoveis > 1 && casasAAndar[0] != 0 && casasAAndar[1] != 0 && PodeDividirJogada())
         {
             GameObject g;
             if (GetCasaRelativa(pedraSelecionada) + casasAAndar[0] + casasAAndar[1] < 124)
